@@ -423,7 +423,7 @@ namespace plugins
                         // Cep is always flagged present. A source with no postal code therefore
                         // sends the type's default value.
                         dest_Tomador.Endereco.CepSpecified = true;
-                        dest_Tomador.Endereco.Cep = orig_Tomador.Endereco.Cep;
+                        dest_Tomador.Endereco.Cep = Convert.ToInt32(orig_Tomador.Endereco.Cep);
                     }
                     if (orig_Tomador.Contato != null)
                     {

@@ -571,13 +571,14 @@ namespace plugins
                     nfseDest.ValoresNfse.AliquotaSpecified = false;
                     nfseDest.ValoresNfse.ValorIssSpecified = false;
                     nfseDest.ValoresNfse.ValorLiquidoNfse = nfseOrig.Servico.Valores.ValorServicos;
-                    // Each federal retention is subtracted according to its Specified flag. The
-                    // result therefore depends on those flags being set in the parsed reply.
-                    nfseDest.ValoresNfse.ValorLiquidoNfse -= nfseOrig.Servico.Valores.ValorPisSpecified ? 0.0M : nfseOrig.Servico.Valores.ValorPis;
-                    nfseDest.ValoresNfse.ValorLiquidoNfse -= nfseOrig.Servico.Valores.ValorCofinsSpecified ? 0.0M : nfseOrig.Servico.Valores.ValorCofins;
-                    nfseDest.ValoresNfse.ValorLiquidoNfse -= nfseOrig.Servico.Valores.ValorInssSpecified ? 0.0M : nfseOrig.Servico.Valores.ValorInss;
-                    nfseDest.ValoresNfse.ValorLiquidoNfse -= nfseOrig.Servico.Valores.ValorIrSpecified ? 0.0M : nfseOrig.Servico.Valores.ValorIr;
-                    nfseDest.ValoresNfse.ValorLiquidoNfse -= nfseOrig.Servico.Valores.ValorCsllSpecified ? 0.0M : nfseOrig.Servico.Valores.ValorCsll;
+                    // Each federal retention is subtracted when its Specified flag is set, as on
+                    // the send side. The result therefore depends on those flags being set in the
+                    // parsed reply.
+                    nfseDest.ValoresNfse.ValorLiquidoNfse -= nfseOrig.Servico.Valores.ValorPisSpecified ? nfseOrig.Servico.Valores.ValorPis : 0.0M;
+                    nfseDest.ValoresNfse.ValorLiquidoNfse -= nfseOrig.Servico.Valores.ValorCofinsSpecified ? nfseOrig.Servico.Valores.ValorCofins : 0.0M;
+                    nfseDest.ValoresNfse.ValorLiquidoNfse -= nfseOrig.Servico.Valores.ValorInssSpecified ? nfseOrig.Servico.Valores.ValorInss : 0.0M;
+                    nfseDest.ValoresNfse.ValorLiquidoNfse -= nfseOrig.Servico.Valores.ValorIrSpecified ? nfseOrig.Servico.Valores.ValorIr : 0.0M;
+                    nfseDest.ValoresNfse.ValorLiquidoNfse -= nfseOrig.Servico.Valores.ValorCsllSpecified ? nfseOrig.Servico.Valores.ValorCsll : 0.0M;
                 }
             nfseDest.ValorCreditoSpecified = false;
             if (nfseOrig.PrestadorServico != null)

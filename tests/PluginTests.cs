@@ -63,8 +63,9 @@ namespace tests
             string resposta = null;
             solucao.BeltaroConsultarLoteRps(ConsultaLote(servidor.Protocolo), servidor.Url, null, ref resposta);
 
-            Assert.Equal("4", Valor(Xml(resposta), "/n:ConsultarLoteRpsResposta/n:Situacao"));
-            XmlNodeList notas = Xml(resposta).SelectNodes("/n:ConsultarLoteRpsResposta/n:ListaNfse/n:CompNfse", Ns(resposta));
+            XmlDocument documento = Xml(resposta);
+            Assert.Equal("4", Valor(documento, "/n:ConsultarLoteRpsResposta/n:Situacao"));
+            XmlNodeList notas = documento.SelectNodes("/n:ConsultarLoteRpsResposta/n:ListaNfse/n:CompNfse", Ns(documento));
             Assert.Equal(new[] { "1", "2" }, notas.Cast<XmlNode>().Select(n => Valor(n, DECLARACAO + "n:Rps/n:IdentificacaoRps/n:Numero")));
             Assert.All(notas.Cast<XmlNode>(), n => Assert.Equal(CNPJ, Valor(n, DECLARACAO + "n:Prestador/n:CpfCnpj/n:Cnpj")));
         }
@@ -75,7 +76,8 @@ namespace tests
             string resposta = null;
             solucao.BeltaroConsultarNfseRps(ConsultaRps("2"), servidor.Url, null, ref resposta);
 
-            XmlNode nota = Xml(resposta).SelectSingleNode("/n:ConsultarNfseRpsResposta/n:CompNfse", Ns(resposta));
+            XmlDocument documento = Xml(resposta);
+            XmlNode nota = documento.SelectSingleNode("/n:ConsultarNfseRpsResposta/n:CompNfse", Ns(documento));
             Assert.Equal("2", Valor(nota, DECLARACAO + "n:Rps/n:IdentificacaoRps/n:Numero"));
             Assert.NotEmpty(Valor(nota, NOTA + "n:CodigoVerificacao"));
         }
@@ -170,7 +172,8 @@ namespace tests
 
             foreach (string resposta in new[] { lote, rps })
             {
-                XmlNode mensagem = Xml(resposta).SelectSingleNode("/*/n:ListaMensagemRetorno/n:MensagemRetorno", Ns(resposta));
+                XmlDocument documento = Xml(resposta);
+                XmlNode mensagem = documento.SelectSingleNode("/*/n:ListaMensagemRetorno/n:MensagemRetorno", Ns(documento));
                 Assert.Matches("^E[0-9]+$", Valor(mensagem, "n:Codigo"));
                 Assert.NotEqual("E99", Valor(mensagem, "n:Codigo"));
                 Assert.NotEmpty(Valor(mensagem, "n:Mensagem"));
@@ -274,11 +277,6 @@ namespace tests
             ns.AddNamespace("n", "http://www.abrasf.org.br/nfse.xsd");
             ns.AddNamespace("ii", "urn:DBSeller");
             return ns;
-        }
-
-        private static XmlNamespaceManager Ns(string texto)
-        {
-            return Ns(Xml(texto));
         }
 
         private static string Valor(XmlNode no, string caminho)

@@ -28,6 +28,7 @@ namespace servidor_dbseller
         {
             public string Cnpj;
             public string NumeroLote;
+            public string Protocolo;
             public List<Nota> Notas = new List<Nota>();
         }
 
@@ -148,7 +149,7 @@ namespace servidor_dbseller
                     raiz = Novo(resposta, "EnviarLoteRpsResposta");
                     Novo(raiz, "NumeroLote", lote.NumeroLote);
                     Novo(raiz, "DataRecebimento", Agora());
-                    Novo(raiz, "Protocolo", ultimoProtocolo.ToString());
+                    Novo(raiz, "Protocolo", lote.Protocolo);
                     break;
                 case "ConsultarSituacaoLoteRps":
                     raiz = Novo(resposta, "ConsultarSituacaoLoteRpsResposta");
@@ -212,7 +213,8 @@ namespace servidor_dbseller
                 notas.Add(nota);
                 notasPorRps[chaves[i]] = nota;
             }
-            lotes[(++ultimoProtocolo).ToString()] = lote;
+            lote.Protocolo = (++ultimoProtocolo).ToString();
+            lotes[lote.Protocolo] = lote;
             return lote;
         }
 

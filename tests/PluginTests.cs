@@ -80,6 +80,7 @@ namespace tests
             XmlNode nota = documento.SelectSingleNode("/n:ConsultarNfseRpsResposta/n:CompNfse", Ns(documento));
             Assert.Equal("2", Valor(nota, DECLARACAO + "n:Rps/n:IdentificacaoRps/n:Numero"));
             Assert.NotEmpty(Valor(nota, NOTA + "n:CodigoVerificacao"));
+            Assert.Equal("Consultoria & Projetos", Valor(nota, DECLARACAO + "n:Servico/n:Discriminacao"));
         }
 
         [Fact]
@@ -167,7 +168,7 @@ namespace tests
         public void ProtocoloOuRpsDesconhecido_DevolveListaMensagemRetornoPadrao()
         {
             string lote = null, rps = null;
-            solucao.BeltaroConsultarLoteRps(ConsultaLote("999"), servidor.Url, null, ref lote);
+            solucao.BeltaroConsultarLoteRps(ConsultaLote("999 & 1"), servidor.Url, null, ref lote);
             solucao.BeltaroConsultarNfseRps(ConsultaRps("999"), servidor.Url, null, ref rps);
 
             foreach (string resposta in new[] { lote, rps })
@@ -178,6 +179,7 @@ namespace tests
                 Assert.NotEqual("E99", Valor(mensagem, "n:Codigo"));
                 Assert.NotEmpty(Valor(mensagem, "n:Mensagem"));
             }
+            Assert.Contains("999 & 1", Valor(Xml(lote), "//n:Mensagem"));
         }
 
         [Fact]
@@ -224,7 +226,7 @@ namespace tests
                 Servico = new tcDadosServico {
                     Valores = new tcValoresDeclaracaoServico { ValorServicos = 1000M, ValorDeducoes = 100M, ValorDeducoesSpecified = true, ValorPis = 6.50M, ValorPisSpecified = true, ValorCofins = 30M, ValorCofinsSpecified = true,
                         ValorIss = 50M, ValorIssSpecified = true, Aliquota = 5M, AliquotaSpecified = true, DescontoIncondicionado = 20M, DescontoIncondicionadoSpecified = true, DescontoCondicionado = 10M, DescontoCondicionadoSpecified = true },
-                    IssRetido = 2, ItemListaServico = "17.01", Discriminacao = "Consultoria", CodigoMunicipio = 4317103, ExigibilidadeISS = exigibilidade },
+                    IssRetido = 2, ItemListaServico = "17.01", Discriminacao = "Consultoria & Projetos", CodigoMunicipio = 4317103, ExigibilidadeISS = exigibilidade },
                 Prestador = new tcIdentificacaoPrestador { CpfCnpj = CpfCnpj(cnpj), InscricaoMunicipal = "12345" } } };
         }
 

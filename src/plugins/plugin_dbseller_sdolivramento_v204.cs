@@ -809,7 +809,7 @@ namespace plugins
                 Replace("<ns1:RecepcionarLoteRpsResponse>", "").
                 Replace("</ns1:RecepcionarLoteRpsResponse>", "").
                 Replace("<return><?xml version=\"1.0\"?>", "").
-                Replace("&lt;", "<").Replace("&gt;", ">").
+                Replace("&lt;", "<").Replace("&gt;", ">").Replace("&amp;", "&").
 
                 Replace("ii:", "").
                 Replace("<ErroWebServiceResposta xmlns:ii=\"urn:DBSeller\">", "<ListaMensagemRetorno><MensagemRetorno>").
@@ -850,9 +850,8 @@ namespace plugins
                 {
                     XmlNode nd = lst_mensagem[i].ChildNodes.Item(j);
                     // Only the element name and inner text are kept. Attributes, namespaces and
-                    // nested structure of each child are dropped, and the text is inserted without
-                    // re-escaping.
-                    dados = dados + "<" + nd.Name + ">" + nd.InnerText + "</" + nd.Name + ">";
+                    // nested structure of each child are dropped, and the text is escaped again.
+                    dados = dados + "<" + nd.Name + ">" + System.Security.SecurityElement.Escape(nd.InnerText) + "</" + nd.Name + ">";
                 }
             dados = dados.TrimEnd(' ');
             dados = "<ListaMensagemRetorno><MensagemRetorno>" + dados + "</MensagemRetorno></ListaMensagemRetorno>";

@@ -302,81 +302,81 @@ namespace plugins
 
                 dest_Servico.Valores = new nfse_dbseller.tcValores();
 
-                nfse_dbseller.tcValores dest_Vaores = dest_Servico.Valores;
+                nfse_dbseller.tcValores dest_Valores = dest_Servico.Valores;
                 nfsetipos.tcValoresDeclaracaoServico orig_Valores = orig_Servico.Valores;
 
-                dest_Vaores.ValorServicos = orig_Valores.ValorServicos;
-                dest_Vaores.ValorDeducoes = orig_Valores.ValorDeducoes;
-                dest_Vaores.ValorDeducoesSpecified = orig_Valores.ValorDeducoesSpecified;
-                dest_Vaores.ValorPis = orig_Valores.ValorPis;
-                dest_Vaores.ValorPisSpecified = orig_Valores.ValorPisSpecified;
-                dest_Vaores.ValorCofins = orig_Valores.ValorCofins;
-                dest_Vaores.ValorCofinsSpecified = orig_Valores.ValorCofinsSpecified;
-                dest_Vaores.ValorInss = orig_Valores.ValorInss;
-                dest_Vaores.ValorInssSpecified = orig_Valores.ValorInssSpecified;
-                dest_Vaores.ValorIr = orig_Valores.ValorIr;
-                dest_Vaores.ValorIrSpecified = orig_Valores.ValorIrSpecified;
-                dest_Vaores.ValorCsll = orig_Valores.ValorCsll;
-                dest_Vaores.ValorCsllSpecified = orig_Valores.ValorCsllSpecified;
+                dest_Valores.ValorServicos = orig_Valores.ValorServicos;
+                dest_Valores.ValorDeducoes = orig_Valores.ValorDeducoes;
+                dest_Valores.ValorDeducoesSpecified = orig_Valores.ValorDeducoesSpecified;
+                dest_Valores.ValorPis = orig_Valores.ValorPis;
+                dest_Valores.ValorPisSpecified = orig_Valores.ValorPisSpecified;
+                dest_Valores.ValorCofins = orig_Valores.ValorCofins;
+                dest_Valores.ValorCofinsSpecified = orig_Valores.ValorCofinsSpecified;
+                dest_Valores.ValorInss = orig_Valores.ValorInss;
+                dest_Valores.ValorInssSpecified = orig_Valores.ValorInssSpecified;
+                dest_Valores.ValorIr = orig_Valores.ValorIr;
+                dest_Valores.ValorIrSpecified = orig_Valores.ValorIrSpecified;
+                dest_Valores.ValorCsll = orig_Valores.ValorCsll;
+                dest_Valores.ValorCsllSpecified = orig_Valores.ValorCsllSpecified;
                 dest_Servico.Valores.IssRetido = orig_Servico.IssRetido;
-                dest_Vaores.ValorIss = orig_Valores.ValorIss;
-                dest_Vaores.ValorIssSpecified = orig_Valores.ValorIssSpecified;
-                dest_Vaores.OutrasRetencoes = orig_Valores.OutrasRetencoes;
-                dest_Vaores.OutrasRetencoesSpecified = orig_Valores.OutrasRetencoesSpecified;
+                dest_Valores.ValorIss = orig_Valores.ValorIss;
+                dest_Valores.ValorIssSpecified = orig_Valores.ValorIssSpecified;
+                dest_Valores.OutrasRetencoes = orig_Valores.OutrasRetencoes;
+                dest_Valores.OutrasRetencoesSpecified = orig_Valores.OutrasRetencoesSpecified;
                 // The base is always sent and derived here: services minus deductions and
                 // unconditional discount, each only when marked present. Example: 1000.00 - 100.00
                 // - 50.00 = 850.00.
-                dest_Vaores.BaseCalculoSpecified = true;
-                dest_Vaores.BaseCalculo = orig_Valores.ValorServicos;
+                dest_Valores.BaseCalculoSpecified = true;
+                dest_Valores.BaseCalculo = orig_Valores.ValorServicos;
                 if (orig_Valores.ValorDeducoesSpecified)
-                    dest_Vaores.BaseCalculo -= orig_Valores.ValorDeducoes;
+                    dest_Valores.BaseCalculo -= orig_Valores.ValorDeducoes;
                 if (orig_Valores.DescontoIncondicionadoSpecified)
-                    dest_Vaores.BaseCalculo -= orig_Valores.DescontoIncondicionado;
+                    dest_Valores.BaseCalculo -= orig_Valores.DescontoIncondicionado;
                 // The standard carries the rate as a percentage and the city expects a fraction.
                 // Example: 5 becomes 0.05.
-                dest_Vaores.Aliquota = orig_Valores.Aliquota / 100M;
-                dest_Vaores.AliquotaSpecified = orig_Valores.AliquotaSpecified;
+                dest_Valores.Aliquota = orig_Valores.Aliquota / 100M;
+                dest_Valores.AliquotaSpecified = orig_Valores.AliquotaSpecified;
 
                 // When ISS is withheld (IssRetido 1), the withheld amount equals ValorIss.
                 // Otherwise it is sent as absent and held at 0, so the net calculation below
                 // subtracts nothing for it.
                 if (orig_Servico.IssRetido == 1)
                 {
-                    dest_Vaores.ValorIssRetidoSpecified = true;
-                    dest_Vaores.ValorIssRetido = dest_Vaores.ValorIss;
+                    dest_Valores.ValorIssRetidoSpecified = true;
+                    dest_Valores.ValorIssRetido = dest_Valores.ValorIss;
                 }
                 else
                 {
-                    dest_Vaores.ValorIssRetidoSpecified = false;
-                    dest_Vaores.ValorIssRetido = 0.0M;
+                    dest_Valores.ValorIssRetidoSpecified = false;
+                    dest_Valores.ValorIssRetido = 0.0M;
                 }
 
                 // Net value is services minus withheld ISS, federal retentions, other retentions
                 // and both discounts, each counted only when marked present. Example: 1000.00 -
                 // 50.00 ISS - 6.50 PIS - 30.00 COFINS - 20.00 unconditional discount = 893.50.
                 // Deductions are not subtracted.
-                dest_Vaores.ValorLiquidoNfseSpecified = true;
-                dest_Vaores.ValorLiquidoNfse = orig_Valores.ValorServicos - dest_Vaores.ValorIssRetido;
+                dest_Valores.ValorLiquidoNfseSpecified = true;
+                dest_Valores.ValorLiquidoNfse = orig_Valores.ValorServicos - dest_Valores.ValorIssRetido;
                 if (orig_Valores.ValorPisSpecified)
-                    dest_Vaores.ValorLiquidoNfse -= orig_Valores.ValorPis;
+                    dest_Valores.ValorLiquidoNfse -= orig_Valores.ValorPis;
                 if (orig_Valores.ValorCofinsSpecified)
-                    dest_Vaores.ValorLiquidoNfse -= orig_Valores.ValorCofins;
+                    dest_Valores.ValorLiquidoNfse -= orig_Valores.ValorCofins;
                 if (orig_Valores.ValorInssSpecified)
-                    dest_Vaores.ValorLiquidoNfse -= orig_Valores.ValorInss;
+                    dest_Valores.ValorLiquidoNfse -= orig_Valores.ValorInss;
                 if (orig_Valores.ValorIrSpecified)
-                    dest_Vaores.ValorLiquidoNfse -= orig_Valores.ValorIr;
+                    dest_Valores.ValorLiquidoNfse -= orig_Valores.ValorIr;
                 if (orig_Valores.ValorCsllSpecified)
-                    dest_Vaores.ValorLiquidoNfse -= orig_Valores.ValorCsll;
+                    dest_Valores.ValorLiquidoNfse -= orig_Valores.ValorCsll;
                 if (orig_Valores.OutrasRetencoesSpecified)
-                    dest_Vaores.ValorLiquidoNfse -= orig_Valores.OutrasRetencoes;
+                    dest_Valores.ValorLiquidoNfse -= orig_Valores.OutrasRetencoes;
                 if (orig_Valores.DescontoIncondicionadoSpecified)
-                    dest_Vaores.ValorLiquidoNfse -= orig_Valores.DescontoIncondicionado;
+                    dest_Valores.ValorLiquidoNfse -= orig_Valores.DescontoIncondicionado;
                 if (orig_Valores.DescontoCondicionadoSpecified)
-                    dest_Vaores.ValorLiquidoNfse -= orig_Valores.DescontoCondicionado;
-                dest_Vaores.DescontoCondicionado = orig_Valores.DescontoCondicionado;
-                dest_Vaores.DescontoCondicionadoSpecified = orig_Valores.DescontoCondicionadoSpecified;
-                dest_Vaores.DescontoIncondicionado = orig_Valores.DescontoIncondicionado;
-                dest_Vaores.DescontoIncondicionadoSpecified = orig_Valores.DescontoIncondicionadoSpecified;
+                    dest_Valores.ValorLiquidoNfse -= orig_Valores.DescontoCondicionado;
+                dest_Valores.DescontoCondicionado = orig_Valores.DescontoCondicionado;
+                dest_Valores.DescontoCondicionadoSpecified = orig_Valores.DescontoCondicionadoSpecified;
+                dest_Valores.DescontoIncondicionado = orig_Valores.DescontoIncondicionado;
+                dest_Valores.DescontoIncondicionadoSpecified = orig_Valores.DescontoIncondicionadoSpecified;
 
                 dest_Servico.ItemListaServico = orig_Servico.ItemListaServico;
                 dest_Servico.CodigoCnaeSpecified = orig_Servico.CodigoCnaeSpecified;

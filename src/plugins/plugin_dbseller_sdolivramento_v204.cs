@@ -842,11 +842,11 @@ namespace plugins
             XmlNodeList lst_mensagem = documento.GetElementsByTagName("MensagemRetorno", "*");
             XmlNodeList lst_mensagem_retorno = documento.GetElementsByTagName("ListaMensagemRetorno", "*");
 
-            int count_lst_mensagem = lst_mensagem_retorno[0].ChildNodes.Count;
-            int count_lst_mensagemretorno = lst_mensagem[0].ChildNodes.Count;
+            int count_mensagens = lst_mensagem_retorno[0].ChildNodes.Count;
+            int count_campos = lst_mensagem[0].ChildNodes.Count;
 
-            for (int i = 0; i < count_lst_mensagem; i++)
-                for (int j = 0; j < count_lst_mensagemretorno; j++)
+            for (int i = 0; i < count_mensagens; i++)
+                for (int j = 0; j < count_campos; j++)
                 {
                     XmlNode nd = lst_mensagem[i].ChildNodes.Item(j);
                     // Only the element name and inner text are kept. Attributes, namespaces and
